@@ -1,0 +1,12 @@
+using System;
+
+namespace GarneVan
+{
+    internal class GuidAttribute : Attribute
+    {
+        public GuidAttribute()
+        {
+
+        }
+    }
+}
