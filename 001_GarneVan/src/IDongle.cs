@@ -25,6 +25,25 @@ namespace GarneVan
         }
     }
 
+    public enum DongleErrors
+    {
+        ERROR_DLL_NOT_FOUND,
+        ERROR_NO_DONGLE_FOUND,
+        ERROR_DONGLE_NOT_INITIALIZED,
+        ERROR_BAD_VERIFY,
+        ERROR_VERIFY,
+        ERROR_OPENING_DONGLE,
+        ERROR_CLOSING_DONGLE,
+        ERROR_WRONG_MODULE_ID,
+        ERROR_WRONG_USER_ID,
+        ERROR_DECREASE_NOT_ALLWOED,
+        ERROR_NO_IDENTIFIER
+    }
+
+    public interface IDongle
+    {
+    }
+
     public class DongleInfo
     {
         public string DongleSerial;
