@@ -210,19 +210,18 @@ namespace GarneVan
             }
             _dongleID = dongle_id1.ToString("X8");
             _dongleIDInt = dongle_id1;
-            // The long serial is always taken from the key actually found, even when a different
-            // dongleno is passed below.
             _dongleIDLong = calculateLongSerialNo(dongle_id1);
             if (!string.IsNullOrEmpty(dongleno))
             {
-                // A dongleno that differs from the found key replaces the reported DongleID.
-                // _dongleIDInt and the long serial still come from the found key, and openDongle
-                // opens by _dongleIDInt.
+                // A dongleno that differs from the found key selects that key instead: its ID and
+                // long serial replace the found key's, and openDongle opens by _dongleIDInt.
                 if (dongleno != _dongleID)
                 {
                     // Throws FormatException if dongleno is not a hex number.
                     dongle_id1 = Convert.ToUInt32(dongleno, 16);
                     _dongleID = dongleno;
+                    _dongleIDInt = dongle_id1;
+                    _dongleIDLong = calculateLongSerialNo(dongle_id1);
                 }
             }
 
