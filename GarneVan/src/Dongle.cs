@@ -133,7 +133,7 @@ namespace GarneVan
                 else
                     return Rockey_32(function, out handle, out lp1, out lp2, out p1, out p2, out p3, out p4, ref buffer);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 throw new DongleException(DongleErrors.ERROR_DLL_NOT_FOUND);
             }
@@ -285,17 +285,16 @@ namespace GarneVan
             if (!_isDongleOpen)
             {
                 UInt16 retcode;
-                UInt16 h1 = 0;
-                UInt16 h2 = _pass1;
-                UInt16 h3 = _pass2;
-                UInt16 h4 = 0;
-                UInt16 h5 = 0;
+                UInt16 p1 = _pass1;
+                UInt16 p2 = _pass2;
+                UInt16 p3 = 0;
+                UInt16 p4 = 0;
                 UInt32 dongle_id1 = _dongleIDInt;
                 UInt32 dongle_id2 = 0;
                 byte[] buffer = new byte[1024];
                 // RY_OPEN takes the passwords in p1 and p2. lp1 selects the key by its hardware
                 // ID.
-                retcode = Rockey(RY_OPEN, out this.m_Handle, out dongle_id1, out dongle_id2, out h2, out h3, out h4, out h5, ref buffer[0]);
+                retcode = Rockey(RY_OPEN, out this.m_Handle, out dongle_id1, out dongle_id2, out p1, out p2, out p3, out p4, ref buffer[0]);
                 if (retcode != ERR_SUCCESS)
                 {
                     throw new DongleException(DongleErrors.ERROR_OPENING_DONGLE, retcode.ToString());
@@ -320,7 +319,6 @@ namespace GarneVan
                 UInt16 p2 = 0;
                 UInt16 p3 = 0;
                 UInt16 p4 = 0;
-                UInt16 h5 = 0;
                 UInt32 dongle_id1 = 0;
                 UInt32 dongle_id2 = 0;
                 byte[] buffer = new byte[1024];
@@ -329,7 +327,7 @@ namespace GarneVan
                 {
                     retcode = Rockey(RY_CLOSE, out this.m_Handle, out dongle_id1, out dongle_id2, out p1, out p2, out p3, out p4, ref buffer[0]);
                 }
-                catch (Exception ex) { }//ignore error - may be alread
+                catch (Exception) { }//ignore error - may be already closed
                 // If the library call itself throws, retcode stays 0 and the close is treated as
                 // successful.
                 if (retcode != ERR_SUCCESS && retcode != ERR_NO_OPEN)
