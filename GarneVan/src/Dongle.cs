@@ -55,12 +55,7 @@ namespace GarneVan
         private const UInt16 RY_SEED = 8;
         private const UInt16 RY_WRITE_USERID = 9;
         private const UInt16 RY_READ_USERID = 10;
-        private const UInt16 RY_SET_MOUDLE = 11;
-        private const UInt16 RY_CHECK_MOUDLE = 12;
-        /// <summary>
-        /// Has the same value as RY_CHECK_MOUDLE. Both names are kept, and getDongleModule uses
-        /// this spelling.
-        /// </summary>
+        private const UInt16 RY_SET_MODULE = 11;
         private const UInt16 RY_CHECK_MODULE = 12;
         private const UInt16 RY_WRITE_ARITHMETIC = 13;
         private const UInt16 RY_CALCULATE1 = 14;
@@ -71,7 +66,10 @@ namespace GarneVan
         private const UInt16 RY_GET_TIMER_EX = 163;
         private const UInt16 RY_ADJUST_TIMER_EX = 164;
 
-        // Error
+        /// <summary>
+        /// Return codes from the key library. Only ERR_SUCCESS, ERR_NO_OPEN, ERR_DECREASE and
+        /// ERR_AUTH_EXPIRED are tested in this class.
+        /// </summary>
         private const UInt16 ERR_SUCCESS = 0;
         private const UInt16 ERR_NO_ROCKEY = 3;
         private const UInt16 ERR_INVALID_PASSWORD = 4;
@@ -99,10 +97,6 @@ namespace GarneVan
         private const UInt16 ERR_RECEIVE_NULL = 256;
         private const UInt16 ERR_UNKNOWN_SYSTEM = 258;
         private const UInt16 ERR_UNKNOWN = 65535;
-        /// <summary>
-        /// Return codes from the key library. Only ERR_SUCCESS, ERR_NO_OPEN, ERR_DECREASE and
-        /// ERR_AUTH_EXPIRED are tested in this class.
-        /// </summary>
         private const UInt16 ERR_JUST_TIMER = 50;
         private const UInt16 ERR_AUTH_TYPE = 231;
         private const UInt16 ERR_AUTH_VIRGIN = 232;
