@@ -15,9 +15,7 @@ namespace ZZBaseCSharp
         {
             try
             {
-                Identifier id = new Identifier();
-                string ident=id.getIdentifier();
-                return ident;
+                return new Identifier().getIdentifier();
             }
             catch (DongleException e)
             {
@@ -74,7 +72,6 @@ namespace ZZBaseCSharp
         /// </summary>
         public bool CanUseDongleModule(UInt16 ModuleID)
         {
-            bool res = false;
             try
             {
                 Dongle d = new Dongle(true);
@@ -84,7 +81,7 @@ namespace ZZBaseCSharp
             catch (DongleException)
             { }
 
-            return res;
+            return false;
         }
     }
     [ComVisible(true)]
